@@ -276,7 +276,7 @@ namespace cybevex
                 }
 
                    string komenda = string.Format(@"Insert into [Wymiana_Kolejka](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})", "pos_in", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(Utworzyl));
+                            Values('{0}','{1}','{2}','{3}','{4}')", "pos_in", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(Utworzyl));
 
                 return pb1.WykonajIIN(user, g, idurzadzenia, komenda) + ":" + plik;
 
@@ -298,7 +298,7 @@ namespace cybevex
                     return "Błąd";
                 }
                   string komenda = string.Format(@"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})", zmr.ReplaceAmrykany(serwis), zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(user));
+                            Values('{0}','{1}','{2}','{3}','{4}')", zmr.ReplaceAmrykany(serwis), zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(user));
 
                 return pb1.WykonajIIN(user, g, idurzadzenia, komenda) + ":" + plik;
 
@@ -417,6 +417,7 @@ namespace cybevex
             }
         }
 
+        [WebMethod()]
         public string PobierzDoUrzadzenia(string user, string g, string idurzadzenia, string licencja, string tablica)
         { 
             try

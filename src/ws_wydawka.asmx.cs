@@ -34,7 +34,7 @@ namespace cybevex
                     {
                         grupa = "'" + grupa + "'";
                     }
-                    WHERE_kat = WHERE_kat + " and (select top 1 1 from Produkty as pp where pp.prod_id=zDZZ.prod_id and pp.grupa6=" + grupa + ")=1";
+                    WHERE_kat = WHERE_kat + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6=" + grupa + ")=1";
                     WHERE_kat_zam = WHERE_kat_zam + " and (select top 1 1 from Produkty as pp where pp.prod_id= DZZ.prod_id and pp.grupa6=" + grupa + ")=1";
                 }
                 String grupaprod = SYS_GrupaProd_s_waga(user, g, idurzadzenia);
@@ -82,9 +82,10 @@ namespace cybevex
                 }
                 String ID_Grprod = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
                 String Filtr_Grprod = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
+                String _id_grprod = "";
                 if (!ID_Grprod.Equals(""))
                 {
-                    String _id_grprod = zms.SYS_GrProdID(user, g, idurzadzenia, ID_Grprod);
+                    _id_grprod = zms.SYS_GrProdID(user, g, idurzadzenia, ID_Grprod);
                     if (Filtr_Grprod.Equals("1"))
                     {
                         WHERE_kat = WHERE_kat + " and (p.id_grprod=" + _id_grprod + "   or p.rodzaj='T')";
@@ -305,7 +306,7 @@ namespace cybevex
                     {
                         grupa = "'" + grupa + "'";
                     }
-                    SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6 in (" + grupa + "))=1";
+                    SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and pp.grupa6 in (" + grupa + "))=1";
 
                 }
                 grupaprod = SYS_GrupaProd_s_waga(user, g, idurzadzenia);
@@ -355,11 +356,11 @@ namespace cybevex
 
                     if (Filtr_Grprod.Equals("1"))
                     {
-                        SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + ID_Grprod + " or pp.rodzaj='T'))=1";
+                        SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + _id_grprod + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + ID_Grprod + " ))=1";
+                        SQlZapyt = SQlZapyt + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + _id_grprod + " ))=1";
                     }
                 }
 
