@@ -1,0 +1,201 @@
+using System.Text.RegularExpressions;
+using Xunit;
+using static cybevex.Testy.Baza;
+
+namespace cybevex.Testy
+{
+    // One test for each job of shared/JOBS.md, J1-J18
+    [Collection("baza")]
+    public class TestyZadan
+    {
+        readonly ws_ap ap = new ws_ap();
+        readonly ws_sys sys = new ws_sys();
+
+        [Fact]
+        public void J1_StanMagazynuGlownegoCentrali()
+        {
+            Wykonaj("insert into STANY_MAGAZYNOWE(PROD_ID,ID_SKLEPU,ID_GRPROD,MAGAZYN_ID,ILOSC_RAZEM) values(2,0,0,0,2.5),(2,0,0,0,4),(2,1,0,0,100)");
+            Product stan = ap.A_StanMagazynuGlownegoCentrali(User, G, Urzadzenie, "Bulka", "+");
+            Assert.Equal("6.5", stan.Quantity);
+            Assert.Equal("+", stan.Sign);
+        }
+
+        [Fact]
+        public void J2_ObrazekProduktu()
+        {
+            string znacznik, nazwa;
+            Assert.Equal(new byte[] { 1, 2, 3 }, ap.A_Obrazek_Produkt(User, G, Urzadzenie, "Chleb", "z1", out znacznik, out nazwa));
+            Assert.Equal("Chleb", nazwa);
+            Assert.Equal(new byte[] { 9, 8, 7, 6 }, ap.A_Obrazek_Produkt_Miniatura(User, G, Urzadzenie, "Chleb", "z2", out znacznik, out nazwa));
+            Assert.Equal("z2", znacznik);
+            ap.A_Obrazek_Produkt(User, G, Urzadzenie, "Bulka", "z3", out znacznik, out nazwa);
+            Assert.Equal("Brak", nazwa);
+        }
+
+        [Fact]
+        public void J3_SMSOdKierowcyDoKontrahenta()
+        {
+            Assert.Equal("Wyslano", ap.A_SMSToServerPOCKET(User, G, Urzadzenie, "K1", "Sklep Ala", "Jutro o 8"));
+            Assert.Equal("1", Wartosc("select count(*) from KONTRAHENCI_SPRAWY where ID_TRASY=9 and ODKOGO='K1' and DOKOGO='Sklep Ala' and OPIS='Jutro o 8' and KONH_ID=5 and DATA<>''"));
+        }
+
+        [Fact]
+        public void J4_NieprzeczytaneKierowcy()
+        {
+            Wykonaj("insert into KONTRAHENCI_SPRAWY(DOKOGO,OPIS,DATA) values('K4','Jedz','d1'),('K4','Wracaj','d2'),('K5','Inny','d3')");
+            string litery;
+            Assert.Equal("d2Wracajd1Jedz", ap.A_SMSToDriverPOCKET(User, G, Urzadzenie, "K4", out litery));
+            Assert.Equal("8;6;", litery);
+            Assert.Equal("", ap.A_SMSToDriverPOCKET(User, G, Urzadzenie, "K4", out litery));
+        }
+
+        [Fact]
+        public void J5_NieprzeczytaneKontrahenta()
+        {
+            Wykonaj("insert into KONTRAHENCI_SPRAWY(KONH_ID,DOKOGO,OPIS,DATA) values(6,'biuro','Brak','d1'),(6,'K2','Jest','d2'),(6,'Hurtownia Ola','Do niej','d3')");
+            string litery;
+            Assert.Equal(@"d2Jest///\\\K2d1Brak///\\\biuro", ap.A_SMSToCustomerPOCKET(User, G, Urzadzenie, "Hurtownia Ola", out litery));
+            Assert.Equal("14;17;", litery);
+            Assert.Equal("", ap.A_SMSToCustomerPOCKET(User, G, Urzadzenie, "Hurtownia Ola", out litery));
+        }
+
+        [Fact]
+        public void J6_NoweDaneKierowcy()
+        {
+            using (var eksport = new FolderEksportu(ap, "Sklep Ela"))
+            {
+                Wykonaj("insert into KONTRAHENCI_SPRAWY(KONH_ID,DOKOGO,OPIS,DATA) values(7,'biuro','Do biura','d1'),(7,'Sklep Ela','Do sklepu','d2')");
+                eksport.DodajPlik();
+                Assert.Equal("SMSToCustomerPOCKET,SMSToDriverPOCKET,Kontrahent", ap.AP_NoweDanePOCKET(User, G, Urzadzenie, "z", "Sklep Ela"));
+            }
+        }
+
+        [Fact]
+        public void J7_PozycjaKierowcy()
+        {
+            Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.1,21.0", "K2"));
+            Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.2,21.1", "K2"));
+            Assert.Equal("1;52.2,21.1", Wartosc("select count(*) || ';' || max(pozycja) from kierowca_pozycja_aktualna where id_trasy=8"));
+        }
+
+        [Fact]
+        public void J8_PlikDoKolejki()
+        {
+            Assert.Equal("wykonano:a.txt", ap.DB_UploadFile_kolejka(User, G, Urzadzenie, "treść pliku", "IN", "a.txt", "Jan Nowak"));
+            Assert.Equal("pos_in;IN;treść pliku;Jan Nowak", Wartosc("select Serwis || ';' || NazwaKatalogu || ';' || ZawartoscPlik || ';' || Utworzył from Wymiana_Kolejka where NazwaPliku='a.txt'"));
+        }
+
+        [Fact]
+        public void J9_KatalogiWymiany()
+        {
+            string serwis = SerwisWymiany(ap);
+            Assert.Equal("wykonano:a.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść a", "J9", "a.txt", "x"));
+            Assert.Equal("wykonano:b.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść b", "J9", "b.txt", "x"));
+            Assert.Equal("a.txt|b.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "J9"));
+            Assert.Equal("treść b", ap.DB_Download(User, G, Urzadzenie, "J9", "b.txt"));
+            Assert.Equal("wykonano", ap.DB_DelFile(User, G, Urzadzenie, "J9", "b.txt"));
+            Assert.Equal("a.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "J9"));
+        }
+
+        [Fact]
+        public void J10_DaneUrzadzenia()
+        {
+            Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n1", "v1", "dane 1", "sk_dane_do_serwera"));
+            Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n2", "v2", "dane 2", "sk_dane_do_serwera"));
+            string countt = Wartosc("select max(countt) from sk_dane_do_serwera where licencja='L10'");
+            Assert.Equal("n2!nmjk$12*v2!nmjk$12*dane 2!nmjk$12*" + countt, ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "sk_dane_do_serwera"));
+            Assert.Equal("ok", ap.PobierzDoUrzadzenia_potw(User, G, Urzadzenie, "L10", "sk_dane_do_serwera", countt));
+            Assert.Equal("n2", Wartosc("select group_concat(nazwa) from sk_dane_do_serwera_archiwum where licencja='L10'"));
+            Assert.StartsWith("n1!", ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "sk_dane_do_serwera"));
+        }
+
+        [Fact]
+        public void J11_DaneProgramu()
+        {
+            Ustaw("progr", 0, "Wersja", "3.2");
+            Ustaw("progr", 0, "WersjaData", "2026-11-30");
+            Ustaw("progr", 0, "NumerWersji", "320");
+            Ustaw("progr", 0, "MiesiacProgramu", "2026-12");
+            Ustaw("progr", 0, "NIP", "5250001009");
+            Assert.Equal("3.2", sys.SYS_Wersja(User, G, Urzadzenie));
+            Assert.Equal("2026-11-30", sys.SYS_WersjaDta(User, G, Urzadzenie));
+            Assert.Equal("320", sys.SYS_NumerWersji(User, G, Urzadzenie));
+            Assert.Equal("2026-12", sys.SYS_MiesiacProgramu(User, G, Urzadzenie));
+            Assert.Equal("5250001009", sys.SYS_NIP(User, G, Urzadzenie));
+            Assert.Equal(NazwaBazy(), sys.SYS_BAZA(User, G, Urzadzenie));
+        }
+
+        [Fact]
+        public void J12_UprawnieniaUzytkownika()
+        {
+            Assert.Equal("kierowca", sys.SYS_Uprawnien("ewa", "tok2", "d2"));
+        }
+
+        [Fact]
+        public void J13_RodzajUrzadzenia()
+        {
+            Assert.Equal("telefon", sys.SYS_rodzaj_z_ID_urzadzenia("ewa", "tok2", "d2"));
+        }
+
+        [Fact]
+        public void J14_Stanowisko()
+        {
+            Wykonaj("insert into Stanowiska values(3,'KOMP1','jkowalski'),(4,'KOMP1','anowak')");
+            Assert.Equal("4", sys.SYS_Stanowisko(User, G, Urzadzenie, "KOMP1", "anowak"));
+        }
+
+        [Fact]
+        public void J15_UstawieniaProgramu()
+        {
+            Ustaw("progr", 0, "Druk", "A4");
+            Assert.Equal("A4", sys.SYS_Setup_Progr_READ(User, G, Urzadzenie, "Druk"));
+            Assert.Equal("", sys.SYS_Setup_zm_Progr_READ(User, G, Urzadzenie, "Licznik"));
+            Assert.Equal("wykonano", sys.SYS_Setup_zm_Progr_SAVE(User, G, Urzadzenie, "Licznik", "5"));
+            Assert.Equal("wykonano", sys.SYS_Setup_zm_Progr_SAVE(User, G, Urzadzenie, "Licznik", "6"));
+            Assert.Equal("6", sys.SYS_Setup_zm_Progr_READ(User, G, Urzadzenie, "Licznik"));
+        }
+
+        [Fact]
+        public void J16_UstawieniaUzytkownika()
+        {
+            Ustaw("uzytk", 7, "Kolor", "zielony");
+            Ustaw("uzytk", 8, "Kolor", "czerwony");
+            Assert.Equal("zielony", sys.SYS_Setup_uzytkownia_READ(User, G, Urzadzenie, "Kolor"));
+            Assert.Equal("czerwony", sys.SYS_Setup_uzytkownia_READ_BN("ewa", "tok2", "d2", "Kolor"));
+            Assert.Equal("czerwony", sys.SYS_Setup_uzytkownia_READ_ID(User, G, Urzadzenie, 8, "Kolor"));
+            Assert.Equal("wykonano", sys.SYS_Setup_zm_uzytownika_SAVE(User, G, Urzadzenie, 8, "Ostatni", "x1"));
+            Assert.Equal("x1", sys.SYS_Setup_zm_uzytkownia_READ(User, G, Urzadzenie, 8, "Ostatni"));
+            Assert.Equal("", sys.SYS_Setup_zm_uzytkownia_READ(User, G, Urzadzenie, 7, "Ostatni"));
+        }
+
+        [Fact]
+        public void J17_UstawieniaStanowiska()
+        {
+            Ustaw("stan", 3, "Drukarka", "HP");
+            Assert.Equal("HP", sys.SYS_Setup_stanowisko_READ(User, G, Urzadzenie, 3, "Drukarka"));
+            Assert.Equal("wykonano", sys.SYS_Setup_zm_stanowisko_SAVE(User, G, Urzadzenie, 3, "Kasa", "K2"));
+            Assert.Equal("K2", sys.SYS_Setup_zm_stanowisko_READ(User, G, Urzadzenie, 3, "Kasa"));
+        }
+
+        [Fact]
+        public void J18_ProduktyDlaKierowcy()
+        {
+            Assert.Equal("Chl;10;5;Chleb|Bul;5;5;Bulka|Cia;6;0;Ciasto", new ws_wydawka().Wypisz_Produkty_dla_kier(User, G, Urzadzenie, "", "", "zamówione", "2026-12-14", ""));
+        }
+
+        // The exchange folders' service name, read from the SQL that the log holds when the table is missing
+        internal static string SerwisWymiany(ws_ap ap)
+        {
+            Wykonaj("alter table Wymiana_Katalogi rename to Wymiana_Katalogi_x");
+            try
+            {
+                Assert.Equal("błąd", ap.DB_ListaPlikow(User, G, Urzadzenie, "?"));
+            }
+            finally
+            {
+                Wykonaj("alter table Wymiana_Katalogi_x rename to Wymiana_Katalogi");
+            }
+            return Regex.Match(Wartosc("select tresc from Log_WS where blad=1 order by countt desc limit 1"), "Serwis='([^']*)'").Groups[1].Value;
+        }
+    }
+}
