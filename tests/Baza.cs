@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Data.Common;
 using System.IO;
 using Xunit;
 
@@ -37,41 +35,17 @@ namespace cybevex.Testy
             Wykonaj("insert into PRODUKTY_PARAMETRY values(1,@p0,@p1,1)", new byte[] { 1, 2, 3 }, new byte[] { 9, 8, 7, 6 });
         }
 
-        static T Polecenie<T>(string komenda, object[] wartosci, Func<DbCommand, T> praca)
-        {
-            ConnectionStringSettings ustawienia = ConfigurationManager.ConnectionStrings["mainsub"];
-            using (DbConnection polaczenie = DbProviderFactories.GetFactory(ustawienia.ProviderName).CreateConnection())
-            {
-                polaczenie.ConnectionString = ustawienia.ConnectionString;
-                polaczenie.Open();
-                using (DbCommand polecenie = polaczenie.CreateCommand())
-                {
-                    polecenie.CommandText = komenda;
-                    for (int i = 0; i < wartosci.Length; i++)
-                    {
-                        DbParameter parametr = polecenie.CreateParameter();
-                        parametr.ParameterName = "@p" + i;
-                        parametr.Value = wartosci[i];
-                        polecenie.Parameters.Add(parametr);
-                    }
-                    return praca(polecenie);
-                }
-            }
-        }
+        static readonly Polaczenie_Baza pb = new Polaczenie_Baza("mainsub", "SQL_Authentication", "testy");
 
         public static void Wykonaj(string komenda, params object[] wartosci)
         {
-            Polecenie(komenda, wartosci, p => p.ExecuteNonQuery());
+            Assert.Equal("wykonano", pb.WykonajIIN(User, G, Urzadzenie, komenda, wartosci));
         }
 
-        public static string Wartosc(string komenda, params object[] wartosci)
+        // The column w of the first row
+        public static string Wartosc(string komenda)
         {
-            return Polecenie(komenda, wartosci, p => Convert.ToString(p.ExecuteScalar()));
-        }
-
-        public static string NazwaBazy()
-        {
-            return Polecenie("", new object[0], p => p.Connection.Database);
+            return pb.SQL_Select(User, G, Urzadzenie, komenda, new[] { "w" })[0];
         }
 
         public static void Ustaw(string rodzaj, int wlasciciel, string nazwa, string wartosc)

@@ -19,7 +19,7 @@ namespace cybevex.Testy
             Assert.Equal("Błąd", ap.A_StanMagazynuGlownegoCentrali(User, G, "d2", "Chleb", "+").Quantity);
             Assert.Equal("Błąd", new ws_sys().SYS_Setup_zm_Progr_SAVE("ewa", G, "d2", "Licznik", "1"));
             Assert.Equal("Błąd", new ws_wydawka().Wypisz_Produkty_dla_kier(User, "zly", Urzadzenie, "", "", "zamówione", "2026-12-14", ""));
-            Assert.Equal("1", Wartosc("select count(*) from Log_WS where blad=1 and modul='wydawka' and tresc like 'Odmowa:Wypisz_Produkty_dla_kier%'"));
+            Assert.Equal("1", Wartosc("select count(*) as w from Log_WS where blad=1 and modul='wydawka' and tresc like 'Odmowa:Wypisz_Produkty_dla_kier%'"));
         }
 
         [Fact]
@@ -27,7 +27,7 @@ namespace cybevex.Testy
         {
             Assert.Equal("!pusta!", ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L-brak", "sk_dane_do_serwera"));
             Assert.Equal("błąd", ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L-brak", "brak_tabeli"));
-            Assert.Contains("no such table: brak_tabeli", Wartosc("select tresc from Log_WS where blad=1 and modul='ap' order by countt desc limit 1"));
+            Assert.Contains("no such table: brak_tabeli", Wartosc("select tresc as w from Log_WS where blad=1 and modul='ap' order by countt desc limit 1"));
             Assert.Equal("!pusta!", ap.DB_DelFile(User, G, Urzadzenie, "R", "brak.txt"));
         }
 

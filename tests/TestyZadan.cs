@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Web.Services;
 using Xunit;
 using static cybevex.Testy.Baza;
 
@@ -36,7 +40,7 @@ namespace cybevex.Testy
         public void J3_SMSOdKierowcyDoKontrahenta()
         {
             Assert.Equal("Wyslano", ap.A_SMSToServerPOCKET(User, G, Urzadzenie, "K1", "Sklep Ala", "Jutro o 8"));
-            Assert.Equal("1", Wartosc("select count(*) from KONTRAHENCI_SPRAWY where ID_TRASY=9 and ODKOGO='K1' and DOKOGO='Sklep Ala' and OPIS='Jutro o 8' and KONH_ID=5 and DATA<>''"));
+            Assert.Equal("1", Wartosc("select count(*) as w from KONTRAHENCI_SPRAWY where ID_TRASY=9 and ODKOGO='K1' and DOKOGO='Sklep Ala' and OPIS='Jutro o 8' and KONH_ID=5 and DATA<>''"));
         }
 
         [Fact]
@@ -75,14 +79,14 @@ namespace cybevex.Testy
         {
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.1,21.0", "K2"));
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.2,21.1", "K2"));
-            Assert.Equal("1;52.2,21.1", Wartosc("select count(*) || ';' || max(pozycja) from kierowca_pozycja_aktualna where id_trasy=8"));
+            Assert.Equal("1;52.2,21.1", Wartosc("select count(*) || ';' || max(pozycja) as w from kierowca_pozycja_aktualna where id_trasy=8"));
         }
 
         [Fact]
         public void J8_PlikDoKolejki()
         {
             Assert.Equal("wykonano:a.txt", ap.DB_UploadFile_kolejka(User, G, Urzadzenie, "treść pliku", "IN", "a.txt", "Jan Nowak"));
-            Assert.Equal("pos_in;IN;treść pliku;Jan Nowak", Wartosc("select Serwis || ';' || NazwaKatalogu || ';' || ZawartoscPlik || ';' || Utworzył from Wymiana_Kolejka where NazwaPliku='a.txt'"));
+            Assert.Equal("pos_in;IN;treść pliku;Jan Nowak", Wartosc("select Serwis || ';' || NazwaKatalogu || ';' || ZawartoscPlik || ';' || Utworzył as w from Wymiana_Kolejka where NazwaPliku='a.txt'"));
         }
 
         [Fact]
@@ -100,29 +104,27 @@ namespace cybevex.Testy
         [Fact]
         public void J10_DaneUrzadzenia()
         {
+            Assert.NotNull(typeof(ws_ap).GetMethod("PobierzDoUrzadzenia").GetCustomAttribute<WebMethodAttribute>());
             Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n1", "v1", "dane 1", "sk_dane_do_serwera"));
             Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n2", "v2", "dane 2", "sk_dane_do_serwera"));
-            string countt = Wartosc("select max(countt) from sk_dane_do_serwera where licencja='L10'");
+            string countt = Wartosc("select max(countt) as w from sk_dane_do_serwera where licencja='L10'");
             Assert.Equal("n2!nmjk$12*v2!nmjk$12*dane 2!nmjk$12*" + countt, ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "sk_dane_do_serwera"));
             Assert.Equal("ok", ap.PobierzDoUrzadzenia_potw(User, G, Urzadzenie, "L10", "sk_dane_do_serwera", countt));
-            Assert.Equal("n2", Wartosc("select group_concat(nazwa) from sk_dane_do_serwera_archiwum where licencja='L10'"));
+            Assert.Equal("n2", Wartosc("select group_concat(nazwa) as w from sk_dane_do_serwera_archiwum where licencja='L10'"));
             Assert.StartsWith("n1!", ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "sk_dane_do_serwera"));
         }
 
         [Fact]
         public void J11_DaneProgramu()
         {
-            Ustaw("progr", 0, "Wersja", "3.2");
-            Ustaw("progr", 0, "WersjaData", "2026-11-30");
-            Ustaw("progr", 0, "NumerWersji", "320");
-            Ustaw("progr", 0, "MiesiacProgramu", "2026-12");
-            Ustaw("progr", 0, "NIP", "5250001009");
-            Assert.Equal("3.2", sys.SYS_Wersja(User, G, Urzadzenie));
-            Assert.Equal("2026-11-30", sys.SYS_WersjaDta(User, G, Urzadzenie));
-            Assert.Equal("320", sys.SYS_NumerWersji(User, G, Urzadzenie));
-            Assert.Equal("2026-12", sys.SYS_MiesiacProgramu(User, G, Urzadzenie));
-            Assert.Equal("5250001009", sys.SYS_NIP(User, G, Urzadzenie));
-            Assert.Equal(NazwaBazy(), sys.SYS_BAZA(User, G, Urzadzenie));
+            var fakty = new Dictionary<string, Func<string, string, string, string>> { { "Wersja", sys.SYS_Wersja }, { "WersjaData", sys.SYS_WersjaDta },
+                { "NumerWersji", sys.SYS_NumerWersji }, { "MiesiacProgramu", sys.SYS_MiesiacProgramu }, { "NIP", sys.SYS_NIP } };
+            foreach (var fakt in fakty)
+            {
+                Ustaw("progr", 0, fakt.Key, fakt.Key + ": 3.2");
+                Assert.Equal(fakt.Key + ": 3.2", fakt.Value(User, G, Urzadzenie));
+            }
+            Assert.Equal("testy", sys.SYS_BAZA(User, G, Urzadzenie));
         }
 
         [Fact]
@@ -195,7 +197,7 @@ namespace cybevex.Testy
             {
                 Wykonaj("alter table Wymiana_Katalogi_x rename to Wymiana_Katalogi");
             }
-            return Regex.Match(Wartosc("select tresc from Log_WS where blad=1 order by countt desc limit 1"), "Serwis='([^']*)'").Groups[1].Value;
+            return Regex.Match(Wartosc("select tresc as w from Log_WS where blad=1 order by countt desc limit 1"), "Serwis='([^']*)'").Groups[1].Value;
         }
     }
 }
