@@ -42,31 +42,37 @@ namespace cybevex
             }
         }
 
-        // The named columns of every row; null on an error, which goes to the log
-        private List<object[]> Wiersze(string user, string g, string idurzadzenia, string komenda, string[] kolumny, object[] wartosci)
+        // The work on one connection; on an error it goes to the log and the answer is null
+        private T WykonajIU<T>(string user, string g, string idurzadzenia, string komenda, object[] wartosci, Func<DbCommand, T> praca)
         {
             try
             {
-                return Wykonaj(komenda, wartosci, polecenie =>
-                {
-                    var wiersze = new List<object[]>();
-                    using (DbDataReader czytnik = polecenie.ExecuteReader())
-                    {
-                        var nazwy = Enumerable.Range(0, czytnik.FieldCount).Select(czytnik.GetName).ToList();
-                        int[] numery = kolumny.Select(k => nazwy.FindIndex(n => string.Equals(n, k, StringComparison.OrdinalIgnoreCase))).ToArray();
-                        while (czytnik.Read())
-                        {
-                            wiersze.Add(numery.Select(n => czytnik.GetValue(n)).ToArray());
-                        }
-                    }
-                    return wiersze;
-                });
+                return Wykonaj(komenda, wartosci, praca);
             }
             catch (Exception ex)
             {
                 dologuBłądIU(user, g, idurzadzenia, "Błąd:" + komenda + ":" + ex.Message);
-                return null;
+                return default(T);
             }
+        }
+
+        // The named columns of every row
+        private List<object[]> Wiersze(string user, string g, string idurzadzenia, string komenda, string[] kolumny, object[] wartosci)
+        {
+            return WykonajIU(user, g, idurzadzenia, komenda, wartosci, polecenie =>
+            {
+                var wiersze = new List<object[]>();
+                using (DbDataReader czytnik = polecenie.ExecuteReader())
+                {
+                    var nazwy = Enumerable.Range(0, czytnik.FieldCount).Select(czytnik.GetName).ToList();
+                    int[] numery = kolumny.Select(k => nazwy.FindIndex(n => string.Equals(n, k, StringComparison.OrdinalIgnoreCase))).ToArray();
+                    while (czytnik.Read())
+                    {
+                        wiersze.Add(numery.Select(n => czytnik.GetValue(n)).ToArray());
+                    }
+                }
+                return wiersze;
+            });
         }
 
         private List<string[]> WierszeTekst(string user, string g, string idurzadzenia, string komenda, string[] kolumny, object[] wartosci)
@@ -75,18 +81,10 @@ namespace cybevex
             return wiersze == null ? null : wiersze.Select(w => w.Select(v => Convert.ToString(v)).ToArray()).ToList();
         }
 
-        // The number of rows changed; null on an error, which goes to the log
+        // The number of rows changed
         private int? Zmien(string user, string g, string idurzadzenia, string komenda, object[] wartosci)
         {
-            try
-            {
-                return Wykonaj(komenda, wartosci, polecenie => polecenie.ExecuteNonQuery());
-            }
-            catch (Exception ex)
-            {
-                dologuBłądIU(user, g, idurzadzenia, "Błąd:" + komenda + ":" + ex.Message);
-                return null;
-            }
+            return WykonajIU<int?>(user, g, idurzadzenia, komenda, wartosci, polecenie => polecenie.ExecuteNonQuery());
         }
 
         public bool IsTokenOkIU(string user, string g, string idurzadzenia)

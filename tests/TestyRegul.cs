@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using static cybevex.Testy.Baza;
 
@@ -62,22 +63,20 @@ namespace cybevex.Testy
         [InlineData("zamówione", "", "", "", "progr:Pokażopcjęaktywnywydawkiandroidprzyasortymencie=1", "Chl;10;5;Chleb")]
         public void ProduktyDlaKierowcyWTrybachIFiltrach(string tryb, string kurs, string kierowca, string grupaKon, string ustawienia, string oczekiwane)
         {
-            string[] lista = ustawienia.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            var lista = ustawienia.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Split(':', '=')).ToList();
             try
             {
-                foreach (string u in lista)
+                foreach (string[] u in lista)
                 {
-                    string[] czesci = u.Split(':', '=');
-                    Ustaw(czesci[0], czesci[0] == "uzytk" ? 8 : 0, czesci[1], czesci[2]);
+                    Ustaw(u[0], u[0] == "uzytk" ? 8 : 0, u[1], u[2]);
                 }
                 Assert.Equal(oczekiwane, new ws_wydawka().Wypisz_Produkty_dla_kier("ewa", "tok2", "d2", kurs, kierowca, tryb, "2026-12-14", grupaKon));
             }
             finally
             {
-                foreach (string u in lista)
+                foreach (string[] u in lista)
                 {
-                    string[] czesci = u.Split(':', '=');
-                    Ustaw(czesci[0], czesci[0] == "uzytk" ? 8 : 0, czesci[1], null);
+                    Ustaw(u[0], u[0] == "uzytk" ? 8 : 0, u[1], null);
                 }
             }
         }
