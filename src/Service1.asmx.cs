@@ -230,7 +230,7 @@ namespace cybevex
 
 
             DirectoryInfo dirInfo = new DirectoryInfo(string.Format(@"C:\TALTAVIO_POCKET\{0}\ANDROID\EXP", kierowca));
-            if (dirInfo.GetFiles("*.*", SearchOption.AllDirectories).Count() != 0)
+            if (dirInfo.Exists && dirInfo.GetFiles("*.*", SearchOption.AllDirectories).Count() != 0)
             {
                 tablica[2] = "Kontrahent";
             }
@@ -276,9 +276,9 @@ namespace cybevex
                 }
 
                    string komenda = string.Format(@"Insert into [Wymiana_Kolejka](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}','{3}','{4}')", "pos_in", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(Utworzyl));
+                            Values('{0}',@p0,@p1,@p2,@p3)", "pos_in");
 
-                return pb1.WykonajIIN(user, g, idurzadzenia, komenda) + ":" + plik;
+                return pb1.WykonajIIN(user, g, idurzadzenia, komenda, katalog, plik, file, Utworzyl) + ":" + plik;
 
             }
             catch (Exception ex)
@@ -298,9 +298,9 @@ namespace cybevex
                     return "Błąd";
                 }
                   string komenda = string.Format(@"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}','{3}','{4}')", zmr.ReplaceAmrykany(serwis), zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file),zmr.ReplaceAmrykany(user));
+                            Values(@p0,@p1,@p2,@p3,@p4)");
 
-                return pb1.WykonajIIN(user, g, idurzadzenia, komenda) + ":" + plik;
+                return pb1.WykonajIIN(user, g, idurzadzenia, komenda, serwis, katalog, plik, file, user) + ":" + plik;
 
             }
             catch (Exception ex)
@@ -319,7 +319,7 @@ namespace cybevex
                 {
                     return "Błąd";
                 }
-                string komenda = string.Format("SELECT top 1 ZawartoscPlik FROM [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='" + zmr.ReplaceAmrykany(katalog) + "' and NazwaPliku='" + zmr.ReplaceAmrykany(plik) + "' order by countt");
+                string komenda = string.Format("SELECT top 1 ZawartoscPlik FROM [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='{0}' and NazwaPliku='{1}' order by countt", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik));
 
                 string[] tablica = { "ZawartoscPlik" };
                 string[] dana = pb1.SQL_Select(user, g, idurzadzenia, komenda, tablica);
@@ -343,7 +343,7 @@ namespace cybevex
                 {
                     return "Błąd";
                 }
-                string komenda = string.Format("Delete from [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='" + zmr.ReplaceAmrykany(katalog) + "' and NazwaPliku='" + zmr.ReplaceAmrykany(plik) + "'");
+                string komenda = string.Format("Delete from [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='{0}' and NazwaPliku='{1}'", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik));
 
                 return pb1.WykonajDEL_pusta(user, g, idurzadzenia, komenda);
 
@@ -367,7 +367,7 @@ namespace cybevex
                 {
                     return "Błąd";
                 }
-                string komenda = string.Format("SELECT NazwaPliku FROM [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='" + zmr.ReplaceAmrykany(katalog) + "' order by countt");
+                string komenda = string.Format("SELECT NazwaPliku FROM [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='{0}' order by countt", zmr.ReplaceAmrykany(katalog));
 
                 string[] tablica1 = { "NazwaPliku" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, komenda, tablica1);
@@ -457,13 +457,13 @@ namespace cybevex
                 {
                     return "błąd";
                 }
-                var komenda = string.Format("Insert into {1}_archiwum(licencja,nazwa,wersja,dane) select licencja,nazwa,wersja,dane from sk_dane_do_serwera where countt='{0}'" , zmr.ReplaceAmrykany(coutt), tablica);
+                var komenda = string.Format("Insert into {1}_archiwum(licencja,nazwa,wersja,dane) select licencja,nazwa,wersja,dane from {1} where countt='{0}'" , zmr.ReplaceAmrykany(coutt), tablica);
 
                 string ob = pb1.WykonajIIN(user, g, idurzadzenia, komenda);
                 if (ob.Equals("wykonano"))
                 {
-                    komenda = string.Format("Delete from {1} where countt={0}", zmr.ReplaceAmrykany(coutt), tablica);
-                    if (pb1.WykonajDEL(user, g, idurzadzenia, komenda).Equals("wykonano"))
+                    komenda = string.Format("Delete from {0} where countt=@p0", tablica);
+                    if (pb1.WykonajDEL(user, g, idurzadzenia, komenda, coutt).Equals("wykonano"))
                     {
                         return "ok";
                     }

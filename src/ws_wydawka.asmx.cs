@@ -34,8 +34,8 @@ namespace cybevex
                     {
                         grupa = "'" + grupa + "'";
                     }
-                    WHERE_kat = WHERE_kat + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6=" + grupa + ")=1";
-                    WHERE_kat_zam = WHERE_kat_zam + " and (select top 1 1 from Produkty as pp where pp.prod_id= DZZ.prod_id and pp.grupa6=" + grupa + ")=1";
+                    WHERE_kat = WHERE_kat + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6 in (" + grupa + "))=1";
+                    WHERE_kat_zam = WHERE_kat_zam + " and (select top 1 1 from Produkty as pp where pp.prod_id= DZZ.prod_id and pp.grupa6 in (" + grupa + "))=1";
                 }
                 String grupaprod = SYS_GrupaProd_s_waga(user, g, idurzadzenia);
                 if (!grupaprod.Equals(""))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using static cybevex.Testy.Baza;
 
@@ -43,10 +44,7 @@ namespace cybevex.Testy
         [Fact]
         public void NoweDaneGdyNicNieCzeka()
         {
-            using (new FolderEksportu(ap, "K9"))
-            {
-                Assert.Equal("brak,brak,brak", ap.AP_NoweDanePOCKET(User, G, Urzadzenie, "z", "K9"));
-            }
+            Assert.Equal("brak,brak,brak", ap.AP_NoweDanePOCKET(User, G, Urzadzenie, "z", "K9"));
         }
 
         // Modes and narrowings; settings "rodzaj:nazwa=wartosc;...", user settings of ewa (8)
@@ -56,6 +54,7 @@ namespace cybevex.Testy
         [InlineData("zamówione", "1", "K2", "", "", "Cia;6;0;Ciasto")]
         [InlineData("zamówione", "", "", "Hurt", "", "Cia;6;0;Ciasto")]
         [InlineData("zamówione", "", "", "", "uzytk:SYS_GrupaAso_s_waga=CUKIER", "Cia;6;0;Ciasto")]
+        [InlineData("zamówione", "", "", "", "uzytk:SYS_GrupaAso_s_waga='CUKIER','NABIAL'", "Cia;6;0;Ciasto")]
         [InlineData("zamówione", "", "", "", "uzytk:SYS_GrupaProd_s_waga=PIE", "Chl;10;5;Chleb")]
         [InlineData("zamówione", "", "", "", "uzytk:SYS_RodzajAso_s_waga=T", "Mas;7;0;Maslo")]
         [InlineData("zamówione", "", "", "", "progr:pma176=Cukiernia", "Bul;5;5;Bulka|Cia;6;0;Ciasto")]
@@ -82,15 +81,18 @@ namespace cybevex.Testy
         }
     }
 
-    // The export folder that AP_NoweDanePOCKET reads, named as the error of a call without it names it; removed at the end
+    // The export folder that AP_NoweDanePOCKET reads, named by the string constant of that method which ends in \EXP; removed at the end
     public sealed class FolderEksportu : IDisposable
     {
         readonly string sciezka;
 
-        public FolderEksportu(ws_ap ap, string kierowca)
+        public FolderEksportu(string kierowca)
         {
-            var blad = Assert.Throws<DirectoryNotFoundException>(() => ap.AP_NoweDanePOCKET(User, G, Urzadzenie, "z", kierowca));
-            sciezka = blad.Message.Split('\'')[1];
+            MethodInfo metoda = typeof(ws_ap).GetMethod("AP_NoweDanePOCKET");
+            byte[] il = metoda.GetMethodBody().GetILAsByteArray();
+            string wzor = Enumerable.Range(0, il.Length - 4).Where(i => il[i] == 0x72 && il[i + 4] == 0x70)
+                .Select(i => metoda.Module.ResolveString(BitConverter.ToInt32(il, i + 1))).First(t => t.EndsWith(@"\EXP"));
+            sciezka = string.Format(wzor, kierowca);
             Directory.CreateDirectory(sciezka);
         }
 

@@ -66,7 +66,7 @@ namespace cybevex.Testy
         [Fact]
         public void J6_NoweDaneKierowcy()
         {
-            using (var eksport = new FolderEksportu(ap, "Sklep Ela"))
+            using (var eksport = new FolderEksportu("Sklep Ela"))
             {
                 Wykonaj("insert into KONTRAHENCI_SPRAWY(KONH_ID,DOKOGO,OPIS,DATA) values(7,'biuro','Do biura','d1'),(7,'Sklep Ela','Do sklepu','d2')");
                 eksport.DodajPlik();
@@ -112,6 +112,11 @@ namespace cybevex.Testy
             Assert.Equal("ok", ap.PobierzDoUrzadzenia_potw(User, G, Urzadzenie, "L10", "sk_dane_do_serwera", countt));
             Assert.Equal("n2", Wartosc("select group_concat(nazwa) as w from sk_dane_do_serwera_archiwum where licencja='L10'"));
             Assert.StartsWith("n1!", ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "sk_dane_do_serwera"));
+            Wykonaj("create table dla_urzadzen (countt int identity(1,1) primary key, licencja nvarchar(50), nazwa nvarchar(100), wersja nvarchar(50), dane nvarchar(max))");
+            Wykonaj("create table dla_urzadzen_archiwum (countt int identity(1,1) primary key, licencja nvarchar(50), nazwa nvarchar(100), wersja nvarchar(50), dane nvarchar(max))");
+            Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n3", "v3", "dane 3", "dla_urzadzen"));
+            Assert.Equal("ok", ap.PobierzDoUrzadzenia_potw(User, G, Urzadzenie, "L10", "dla_urzadzen", "1"));
+            Assert.Equal("n3;!pusta!", Wartosc("select group_concat(nazwa) as w from dla_urzadzen_archiwum") + ";" + ap.PobierzDoUrzadzenia(User, G, Urzadzenie, "L10", "dla_urzadzen"));
         }
 
         [Fact]
