@@ -5,6 +5,7 @@ namespace cybevex
     public class ws_sys_procs
     {
         Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "sys");
+        const string OdczytUstawienia = "Select wartosc from Ustawienia where rodzaj=@p0 and wlasciciel=@p1 and nazwa=@p2";
 
         private string Wartosc(string user, string g, string idurzadzenia, string komenda, params object[] wartosci)
         {
@@ -23,7 +24,7 @@ namespace cybevex
 
         private string Ustawienie(string user, string g, string idurzadzenia, string rodzaj, int wlasciciel, string NazwaZmiennej)
         {
-            return Odczyt(user, g, idurzadzenia, "Select wartosc from Ustawienia where rodzaj=@p0 and wlasciciel=@p1 and nazwa=@p2", rodzaj, wlasciciel, NazwaZmiennej);
+            return Odczyt(user, g, idurzadzenia, OdczytUstawienia, rodzaj, wlasciciel, NazwaZmiennej);
         }
 
         private string Zapisz(string user, string g, string idurzadzenia, string rodzaj, int wlasciciel, string NazwaZmiennej, string Wartosc)
@@ -98,7 +99,7 @@ namespace cybevex
         // The program setting without the token check, for callers that checked it already
         public string SYS_Setup_Progr_READ_bezzm(string user, string g, string idurzadzenia, string NazwaZmiennej)
         {
-            return Wartosc(user, g, idurzadzenia, "Select wartosc from Ustawienia where rodzaj='progr' and wlasciciel=0 and nazwa=@p0", NazwaZmiennej);
+            return Wartosc(user, g, idurzadzenia, OdczytUstawienia, "progr", 0, NazwaZmiennej);
         }
 
         public string SYS_Setup_zm_Progr_READ(string user, string g, string idurzadzenia, string NazwaZmiennej)
