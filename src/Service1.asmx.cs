@@ -61,8 +61,7 @@ namespace cybevex
             byte[] wyn = new byte[1];
             zw_znacznik = znacznik;
             Nazwa_Towaru_zw = Nazwa_Towaru;
-            zw_znacznik = znacznik;
-            Nazwa_Towaru_zw = Nazwa_Towaru; if (pb1.IsTokenOkIU(user, g, idurzadzenia))
+            if (pb1.IsTokenOkIU(user, g, idurzadzenia))
             {
 
                 string komenda = string.Format("Select IMGD from PRODUKTY_PARAMETRY where PROD_ID=(Select PROD_ID from produkty Where PROD_NAZWA_ID='{0}')", zmr.ReplaceAmrykany(Nazwa_Towaru));
@@ -90,8 +89,6 @@ namespace cybevex
 
             if (pb1.IsTokenOkIU(user, g, idurzadzenia))
             {
-                zw_znacznik = znacznik;
-                Nazwa_Towaru_zw = Nazwa_Towaru;
                 var komenda = string.Format("Select IMGM from PRODUKTY_PARAMETRY where PROD_ID=(Select PROD_ID from produkty Where PROD_NAZWA_ID='{0}')", zmr.ReplaceAmrykany(Nazwa_Towaru));
                 string[] tablica = { "IMGM" };
                 wyn = pb1.SQL_Select_byte(user, g, idurzadzenia, komenda, tablica);
