@@ -294,8 +294,8 @@ namespace cybevex
                 {
                     return "Błąd";
                 }
-                  string komenda = string.Format(@"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values(@p0,@p1,@p2,@p3,@p4)");
+                  string komenda = @"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
+                            Values(@p0,@p1,@p2,@p3,@p4)";
 
                 return pb1.WykonajIIN(user, g, idurzadzenia, komenda, serwis, katalog, plik, file, user) + ":" + plik;
 
