@@ -36,10 +36,10 @@ namespace cybevex
             {
                 if (!(pb1.IsTokenOkIU(user, g, idurzadzenia)))
                 {
-                    Product sss = new Product();
-                    sss.Quantity = "Błąd";
-                    sss.Sign = sign;
-                    return sss;
+                    Product produkt = new Product();
+                    produkt.Quantity = "Błąd";
+                    produkt.Sign = sign;
+                    return produkt;
                 }
                       string komenda = string.Format(@"Select replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Ilosc  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
@@ -127,7 +127,7 @@ namespace cybevex
 
         private string A_TakeDate(string user, string g, string idurzadzenia, string komenda, out string numberOfLetters, string[] tabela)
         {
-            string zmienna;
+            string wiadomosc;
             numberOfLetters = "";
             string suma = "";
             try
@@ -138,9 +138,9 @@ namespace cybevex
                 {
                     for (var i = 1; i < dana.Length; i = i + 2)
                     {
-                        zmienna = dana[i - 1] + dana[i];
-                        suma = zmienna + suma;
-                        numberOfLetters = zmienna.Length + ";" + numberOfLetters;
+                        wiadomosc = dana[i - 1] + dana[i];
+                        suma = wiadomosc + suma;
+                        numberOfLetters = wiadomosc.Length + ";" + numberOfLetters;
                     }
                 }
                 else
@@ -148,9 +148,9 @@ namespace cybevex
 
                     for (var i = 2; i < dana.Length; i = i + 3)
                     {
-                        zmienna = dana[i - 2] + dana[i - 1] + "///\\\\\\" + dana[i];
-                        suma = zmienna + suma;
-                        numberOfLetters = zmienna.Length + ";" + numberOfLetters;
+                        wiadomosc = dana[i - 2] + dana[i - 1] + "///\\\\\\" + dana[i];
+                        suma = wiadomosc + suma;
+                        numberOfLetters = wiadomosc.Length + ";" + numberOfLetters;
                     }
                 }
                 return suma;
@@ -366,8 +366,8 @@ namespace cybevex
                 }
                 string komenda = string.Format("SELECT NazwaPliku FROM [Wymiana_Katalogi] where Serwis='taltavio_ws' and NazwaKatalogu='{0}' order by countt", zmr.ReplaceAmrykany(katalog));
 
-                string[] tablica1 = { "NazwaPliku" };
-                return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, komenda, tablica1);
+                string[] tablica = { "NazwaPliku" };
+                return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, komenda, tablica);
 
 
             }
