@@ -408,8 +408,7 @@ namespace cybevex
             }
             catch (Exception ex)
             {
-                string b = "Błąd:sk_WyslijDoSerwera:" + tablica + ":"+ex.ToString();
-                pb1.dologuBłądIU(user, g, idurzadzenia, b);
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:sk_WyslijDoSerwera:" + tablica + ":"+ex.ToString());
                 return "błąd";
             }
         }
@@ -439,8 +438,7 @@ namespace cybevex
             }
             catch (Exception ex)
             {
-                string b = "błąd:PobierzDoUrzadzenia:" + tablica + ":" + ex.ToString();
-                pb1.dologuBłądIU(user, g, idurzadzenia, b);
+                pb1.dologuBłądIU(user, g, idurzadzenia, "błąd:PobierzDoUrzadzenia:" + tablica + ":" + ex.ToString());
                 return "błąd";
             }
         }
@@ -476,8 +474,7 @@ namespace cybevex
             }
             catch (Exception ex)
             {
-                string b = "błąd:PobierzDoUrzadzenia:" + tablica + ":" + ex.ToString();
-                pb1.dologuBłądIU(user, g, idurzadzenia, b);
+                pb1.dologuBłądIU(user, g, idurzadzenia, "błąd:PobierzDoUrzadzenia:" + tablica + ":" + ex.ToString());
                 return "błąd";
             }
         }
