@@ -8,7 +8,7 @@ using static cybevex.Testy.Baza;
 
 namespace cybevex.Testy
 {
-    // One test for each job of shared/JOBS.md, J1-J18
+    // One test for each job of shared/JOBS.md
     [Collection("baza")]
     public class TestyZadan
     {
@@ -16,7 +16,7 @@ namespace cybevex.Testy
         readonly ws_sys sys = new ws_sys();
 
         [Fact]
-        public void J1_StanMagazynuGlownegoCentrali()
+        public void StanMagazynuGlownegoCentrali()
         {
             Wykonaj("insert into STANY_MAGAZYNOWE(PROD_ID,ID_SKLEPU,ID_GRPROD,MAGAZYN_ID,ILOSC_RAZEM) values(2,0,0,0,2.5),(2,0,0,0,4),(2,1,0,0,100)");
             Product stan = ap.A_StanMagazynuGlownegoCentrali(User, G, Urzadzenie, "Bulka", "+");
@@ -25,7 +25,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J2_ObrazekProduktu()
+        public void ObrazekProduktu()
         {
             string znacznik, nazwa;
             Assert.Equal(new byte[] { 1, 2, 3 }, ap.A_Obrazek_Produkt(User, G, Urzadzenie, "Chleb", "z1", out znacznik, out nazwa));
@@ -37,14 +37,14 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J3_SMSOdKierowcyDoKontrahenta()
+        public void SMSOdKierowcyDoKontrahenta()
         {
             Assert.Equal("Wyslano", ap.A_SMSToServerPOCKET(User, G, Urzadzenie, "K1", "Sklep Ala", "Jutro o 8"));
             Assert.Equal("1", Wartosc("select count(*) as w from KONTRAHENCI_SPRAWY where ID_TRASY=9 and ODKOGO='K1' and DOKOGO='Sklep Ala' and OPIS='Jutro o 8' and KONH_ID=5 and DATA<>''"));
         }
 
         [Fact]
-        public void J4_NieprzeczytaneKierowcy()
+        public void NieprzeczytaneKierowcy()
         {
             Wykonaj("insert into KONTRAHENCI_SPRAWY(DOKOGO,OPIS,DATA) values('K4','Jedz','d1'),('K4','Wracaj','d2'),('K5','Inny','d3')");
             string litery;
@@ -54,7 +54,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J5_NieprzeczytaneKontrahenta()
+        public void NieprzeczytaneKontrahenta()
         {
             Wykonaj("insert into KONTRAHENCI_SPRAWY(KONH_ID,DOKOGO,OPIS,DATA) values(6,'biuro','Brak','d1'),(6,'K2','Jest','d2'),(6,'Hurtownia Ola','Do niej','d3')");
             string litery;
@@ -64,7 +64,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J6_NoweDaneKierowcy()
+        public void NoweDaneKierowcy()
         {
             using (var eksport = new FolderEksportu("Sklep Ela"))
             {
@@ -75,7 +75,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J7_PozycjaKierowcy()
+        public void PozycjaKierowcy()
         {
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.1,21.0", "K2"));
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket(User, G, Urzadzenie, "52.2,21.1", "K2"));
@@ -83,26 +83,26 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J8_PlikDoKolejki()
+        public void PlikDoKolejki()
         {
             Assert.Equal("wykonano:a.txt", ap.DB_UploadFile_kolejka(User, G, Urzadzenie, "treść pliku", "IN", "a.txt", "Jan Nowak"));
             Assert.Equal("pos_in;IN;treść pliku;Jan Nowak", Wartosc("select Serwis || ';' || NazwaKatalogu || ';' || ZawartoscPlik || ';' || Utworzył as w from Wymiana_Kolejka where NazwaPliku='a.txt'"));
         }
 
         [Fact]
-        public void J9_KatalogiWymiany()
+        public void KatalogiWymiany()
         {
             string serwis = SerwisWymiany(ap);
-            Assert.Equal("wykonano:a.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść a", "J9", "a.txt", "x"));
-            Assert.Equal("wykonano:b.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść b", "J9", "b.txt", "x"));
-            Assert.Equal("a.txt|b.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "J9"));
-            Assert.Equal("treść b", ap.DB_Download(User, G, Urzadzenie, "J9", "b.txt"));
-            Assert.Equal("wykonano", ap.DB_DelFile(User, G, Urzadzenie, "J9", "b.txt"));
-            Assert.Equal("a.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "J9"));
+            Assert.Equal("wykonano:a.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść a", "katalog", "a.txt", "x"));
+            Assert.Equal("wykonano:b.txt", ap.DB_UploadFile(User, G, Urzadzenie, serwis, "treść b", "katalog", "b.txt", "x"));
+            Assert.Equal("a.txt|b.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "katalog"));
+            Assert.Equal("treść b", ap.DB_Download(User, G, Urzadzenie, "katalog", "b.txt"));
+            Assert.Equal("wykonano", ap.DB_DelFile(User, G, Urzadzenie, "katalog", "b.txt"));
+            Assert.Equal("a.txt", ap.DB_ListaPlikow(User, G, Urzadzenie, "katalog"));
         }
 
         [Fact]
-        public void J10_DaneUrzadzenia()
+        public void DaneUrzadzenia()
         {
             Assert.NotNull(typeof(ws_ap).GetMethod("PobierzDoUrzadzenia").GetCustomAttribute<WebMethodAttribute>());
             Assert.Equal("Wyslano", ap.WyslijDoSerwera(User, G, Urzadzenie, "L10", "n1", "v1", "dane 1", "sk_dane_do_serwera"));
@@ -120,7 +120,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J11_DaneProgramu()
+        public void DaneProgramu()
         {
             var fakty = new Dictionary<string, Func<string, string, string, string>> { { "Wersja", sys.SYS_Wersja }, { "WersjaData", sys.SYS_WersjaDta },
                 { "NumerWersji", sys.SYS_NumerWersji }, { "MiesiacProgramu", sys.SYS_MiesiacProgramu }, { "NIP", sys.SYS_NIP } };
@@ -133,26 +133,26 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J12_UprawnieniaUzytkownika()
+        public void UprawnieniaUzytkownika()
         {
             Assert.Equal("kierowca", sys.SYS_Uprawnien("ewa", "tok2", "d2"));
         }
 
         [Fact]
-        public void J13_RodzajUrzadzenia()
+        public void RodzajUrzadzenia()
         {
             Assert.Equal("telefon", sys.SYS_rodzaj_z_ID_urzadzenia("ewa", "tok2", "d2"));
         }
 
         [Fact]
-        public void J14_Stanowisko()
+        public void Stanowisko()
         {
             Wykonaj("insert into Stanowiska values(3,'KOMP1','jkowalski'),(4,'KOMP1','anowak')");
             Assert.Equal("4", sys.SYS_Stanowisko(User, G, Urzadzenie, "KOMP1", "anowak"));
         }
 
         [Fact]
-        public void J15_UstawieniaProgramu()
+        public void UstawieniaProgramu()
         {
             Ustaw("progr", 0, "Druk", "A4");
             Assert.Equal("A4", sys.SYS_Setup_Progr_READ(User, G, Urzadzenie, "Druk"));
@@ -163,7 +163,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J16_UstawieniaUzytkownika()
+        public void UstawieniaUzytkownika()
         {
             Ustaw("uzytk", 7, "Kolor", "zielony");
             Ustaw("uzytk", 8, "Kolor", "czerwony");
@@ -176,7 +176,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J17_UstawieniaStanowiska()
+        public void UstawieniaStanowiska()
         {
             Ustaw("stan", 3, "Drukarka", "HP");
             Assert.Equal("HP", sys.SYS_Setup_stanowisko_READ(User, G, Urzadzenie, 3, "Drukarka"));
@@ -185,7 +185,7 @@ namespace cybevex.Testy
         }
 
         [Fact]
-        public void J18_ProduktyDlaKierowcy()
+        public void ProduktyDlaKierowcy()
         {
             Assert.Equal("Chl;10;5;Chleb|Bul;5;5;Bulka|Cia;6;0;Ciasto", new ws_wydawka().Wypisz_Produkty_dla_kier(User, G, Urzadzenie, "", "", "zamówione", "2026-12-14", ""));
         }
