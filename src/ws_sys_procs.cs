@@ -6,6 +6,7 @@ namespace cybevex
     {
         Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "sys");
         const string OdczytUstawienia = "Select wartosc from Ustawienia where rodzaj=@p0 and wlasciciel=@p1 and nazwa=@p2";
+        const string OdczytUstawieniaUzytkownika = "Select u.wartosc from Ustawienia as u inner join Uzytkownicy as k on k.id=u.wlasciciel where u.rodzaj='uzytk' and k.login=@p0 and u.nazwa=@p1";
 
         private string Wartosc(string user, string g, string idurzadzenia, string komenda, params object[] wartosci)
         {
@@ -124,7 +125,13 @@ namespace cybevex
 
         public string SYS_Setup_uzytkownia_READ_BN(string user, string g, string idurzadzenia, string NazwaZmiennej)
         {
-            return Odczyt(user, g, idurzadzenia, "Select u.wartosc from Ustawienia as u inner join Uzytkownicy as k on k.id=u.wlasciciel where u.rodzaj='uzytk' and k.login=@p0 and u.nazwa=@p1", user, NazwaZmiennej);
+            return Odczyt(user, g, idurzadzenia, OdczytUstawieniaUzytkownika, user, NazwaZmiennej);
+        }
+
+        // The calling user's setting without the token check, for callers that checked it already
+        public string SYS_Setup_uzytkownia_READ_bezzm(string user, string g, string idurzadzenia, string NazwaZmiennej)
+        {
+            return Wartosc(user, g, idurzadzenia, OdczytUstawieniaUzytkownika, user, NazwaZmiennej);
         }
 
         public string SYS_Setup_zm_uzytkownia_READ(string user, string g, string idurzadzenia, int lid, string NazwaZmiennej)

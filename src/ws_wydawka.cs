@@ -14,20 +14,20 @@ namespace cybevex
         getID zmr = new getID();
         String polewydanie1 = "ilosc";
 
-        // The calling user's settings of these names; "" means no filter
+        // The calling user's settings of these names, read after the caller's token check; "" means no filter
         String SYS_GrupaAso_s_waga(String user, String g, String idurzadzenia)
         {
-            return zms.SYS_Setup_uzytkownia_READ(user, g, idurzadzenia, "SYS_GrupaAso_s_waga");
+            return zms.SYS_Setup_uzytkownia_READ_bezzm(user, g, idurzadzenia, "SYS_GrupaAso_s_waga");
         }
 
         String SYS_GrupaProd_s_waga(String user, String g, String idurzadzenia)
         {
-            return zms.SYS_Setup_uzytkownia_READ(user, g, idurzadzenia, "SYS_GrupaProd_s_waga");
+            return zms.SYS_Setup_uzytkownia_READ_bezzm(user, g, idurzadzenia, "SYS_GrupaProd_s_waga");
         }
 
         String SYS_RodzajAso_s_waga(String user, String g, String idurzadzenia)
         {
-            return zms.SYS_Setup_uzytkownia_READ(user, g, idurzadzenia, "SYS_RodzajAso_s_waga");
+            return zms.SYS_Setup_uzytkownia_READ_bezzm(user, g, idurzadzenia, "SYS_RodzajAso_s_waga");
         }
     }
 }
